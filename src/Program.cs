@@ -14,8 +14,7 @@ namespace ProvisionClient {
     /// </summary>
     class Program{
         static void Main(string[] args){
-            // CodeBase is a URI, so the directory taken from it keeps its "file:" prefix.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string Location =path + "\\data.xml";   
             
              XDocument data = XDocument.Load(Location);
