@@ -21,7 +21,7 @@ namespace ProvisionClient {
             // Only the first "data" element is used; if there is none, FirstOrDefault returns null
             // and reading Header throws.
             var d = from lv1 in data.Descendants("data")
-                    select new X<XElement>(lv1);
+                    select new { Header = lv1 };
             
             // Element returns null for a missing child, so any absent setting throws on reading
             // Value.
